@@ -1,0 +1,15 @@
+using System;
+
+namespace ZeusLite.Code
+{
+    public class ZeusSupplyItem
+    {
+        public String ID { get; set; }
+        public String ArticleCode { get; set; }
+        public String ArticleName { get; set; }
+        public String Expired { get; set; }
+        public String Quantity { get; set; }
+        public String UnitCode { get; set; }
+        public String Notes { get; set; }
+    }
+}

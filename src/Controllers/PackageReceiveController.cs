@@ -1,0 +1,100 @@
+using System;
+using System.Web;
+using System.Net;
+using System.Web.Http;
+using System.Net.Http;
+using System.Net.Http.Formatting;
+using System.Threading;
+using System.Globalization;
+using System.Data;
+using System.Configuration;
+using System.Collections;
+using System.Data.SqlClient;
+
+using ZeusLite.Code;
+
+namespace ZeusLite.Controllers
+{
+    public class PackageReceiveController : ApiController
+    {
+        /* --------------------------------------------------------------- */
+        //
+        //  Content-Type: application/json
+        //
+        // http://localhost/zeus/api/PackageReceive?page=Receive&lang=hu-HU&token=123456789&supply=215&code=Z789&ean=5998374034006&quantity=3&supplyitem=975
+        //
+        // http://localhost/zeus/api/PackageReceive?page=Receive&lang=hu-HU&token=123456789&code=Z789
+        //
+        /* --------------------------------------------------------------- */
+        public HttpResponseMessage Get(
+            [FromUri] string page,
+            [FromUri] string lang,
+            [FromUri] string token,
+            [FromUri] string supply,
+            [FromUri] string code,
+            [FromUri] string ean,
+            [FromUri] string quantity,
+            [FromUri] string supplyitem)
+        {
+            WebResult r = new WebResult();
+
+            try
+            {
+                if (lang != null && lang != "") Thread.CurrentThread.CurrentCulture = new CultureInfo(lang);
+
+                if (supply == null || supply == "") supply = "0";
+                if (supplyitem == null || supplyitem == "") supplyitem = "0";
+                if (quantity == null || quantity == "") quantity = "0";
+
+                /* SQLCLR */
+                using (SqlConn c = new SqlConn())
+                {
+                    c.Open(ConfigurationManager.ConnectionStrings["Database"].ConnectionString, lang);
+
+                    /* PACKAGE_LIST */
+                    String s = "EXEC spZeusPackageReceive @Token, @SupplyID, @Code, @Ean, @Quantity, @SupplyItemID";
+                    ArrayList pr0 = new ArrayList();
+
+                    pr0.Add(new SqlParameter("@Token", token));
+                    pr0.Add(new SqlParameter("@SupplyID", supply));
+                    pr0.Add(new SqlParameter("@Code", code));
+                    pr0.Add(new SqlParameter("@Ean", ean));
+                    pr0.Add(new SqlParameter("@Quantity", quantity));
+                    pr0.Add(new SqlParameter("@SupplyItemID", supplyitem));
+
+                    DataTable dt = c.Execute(s, pr0.ToArray(), true);
+
+                    for (int i = 0; i < dt.Rows.Count; i++)
+                    {
+                        ZeusPackage o = new ZeusPackage();
+                        o.Code = dt.Rows[i]["Code"].ToString();
+                        o.ArticleCode = dt.Rows[i]["ArticleCode"].ToString();
+                        o.ArticleName = dt.Rows[i]["ArticleName"].ToString();
+                        if (dt.Rows[i]["Expired"] is DateTime) o.Expired = ((DateTime)dt.Rows[i]["Expired"]).ToString("d"); else o.Expired = dt.Rows[i]["Expired"].ToString();
+                        o.Quantity = ((decimal)dt.Rows[i]["Quantity"]).ToString("N");                        
+                        o.LocationCode = dt.Rows[i]["LocationCode"].ToString();
+                        o.UnitCode = dt.Rows[i]["UnitCode"].ToString();                        
+                        o.Notes = dt.Rows[i]["Notes"].ToString();
+
+                        r.Result.Add(o);
+                    }
+
+                    c.Close();
+                }
+
+                /* SUCCESS */
+            }
+            catch (Exception e)
+            {
+                r.ErrorCode = 1;
+                r.ErrorText = e.Message;
+            }
+
+            /* ---------------------------------------------------------------------------- */
+
+            JsonMediaTypeFormatter formatter = new JsonMediaTypeFormatter();
+
+            return Request.CreateResponse(HttpStatusCode.OK, r, formatter);
+        }
+    }
+}

@@ -1,0 +1,79 @@
+using System;
+using System.Web;
+using System.Net;
+using System.Web.Http;
+using System.Net.Http;
+using System.Net.Http.Formatting;
+using System.Threading;
+using System.Globalization;
+using System.Data;
+using System.Configuration;
+using System.Collections;
+using System.Data.SqlClient;
+
+using ZeusLite.Code;
+
+namespace ZeusLite.Controllers.v11
+{
+    public class OpenSupplyItemController : ApiController
+    {
+        /* --------------------------------------------------------------- */
+        //
+        //  Content-Type: application/json
+        //
+        // http://server/api/v11/OpenSupplyItem?page=Receive&lang=hu-HU&token=123456789
+        /* --------------------------------------------------------------- */
+        public HttpResponseMessage Get([FromUri] string page, [FromUri] string lang, [FromUri] string token)
+        {
+            WebResult r = new WebResult();
+
+            try
+            {
+                if (lang != null && lang != "") Thread.CurrentThread.CurrentCulture = new CultureInfo(lang);
+
+                /* SQLCLR */
+                using (SqlConn c = new SqlConn())
+                {
+                    c.Open(ConfigurationManager.ConnectionStrings["Database"].ConnectionString, lang);
+
+                    /* ITEM_LIST */
+                    String s = "EXEC dsZeusOpenSupplyItem @Token";
+                    ArrayList pr0 = new ArrayList();
+
+                    pr0.Add(new SqlParameter("@Token", token));
+
+                    DataTable dt = c.Execute(s, pr0.ToArray());
+
+                    for (int i = 0; i < dt.Rows.Count; i++)
+                    {
+                        ZeusSupplyItem o = new ZeusSupplyItem();
+                        o.ID = dt.Rows[i]["ID"].ToString();
+                        o.ArticleCode = dt.Rows[i]["ArticleCode"].ToString();
+                        o.ArticleName = dt.Rows[i]["ArticleName"].ToString();
+                        if (dt.Rows[i]["Expired"] is DateTime) o.Expired = ((DateTime)dt.Rows[i]["Expired"]).ToString("d"); else o.Expired = dt.Rows[i]["Expired"].ToString();                        
+                        o.Quantity = ((decimal)dt.Rows[i]["Quantity"]).ToString("N");
+                        o.UnitCode = dt.Rows[i]["UnitCode"].ToString();                        
+                        o.Notes = dt.Rows[i]["Notes"].ToString();                        
+
+                        r.Result.Add(o);
+                    }
+
+                    c.Close();
+                }
+
+                /* SUCCESS */
+            }
+            catch (Exception e)
+            {
+                r.ErrorCode = 1;
+                r.ErrorText = e.Message;
+            }
+
+            /* ---------------------------------------------------------------------------- */
+
+            JsonMediaTypeFormatter formatter = new JsonMediaTypeFormatter();
+
+            return Request.CreateResponse(HttpStatusCode.OK, r, formatter);
+        }
+    }
+}
