@@ -1,0 +1,10 @@
+#!/usr/bin/env bash
+# Stops what start.sh started, one process at a time, by the pid files in run/.
+cd "$(dirname "$0")"
+for f in run/nginx.pid run/fastcgi.pid; do
+    if [ -f $f ]; then
+        kill $(cat $f) 2>/dev/null
+        rm -f $f
+    fi
+done
+exit 0
