@@ -1,11 +1,12 @@
 #!/usr/bin/env bash
-# Installs what is missing, builds src/ and serves it on http://127.0.0.1:8080
-# (nginx -> mono-fastcgi-server4 on 127.0.0.1:9000). Logs and pid files go to run/.
+# Installs what is missing, (re)creates the database on PostgreSQL from src/App_Data/Database.sql and the sample rows,
+# starts the SQL Server stand-in (stubs/SqlServer) on 127.0.0.1:1433, builds src/ and serves it on
+# http://127.0.0.1:8080 (nginx -> mono-fastcgi-server4 on 127.0.0.1:9000). Logs and pid files go to run/.
 set -e
 cd "$(dirname "$0")"
 
 need=""
-for p in mono-complete mono-fastcgi-server4 nginx-light; do
+for p in mono-complete mono-fastcgi-server4 nginx-light postgresql; do
     dpkg -s $p >/dev/null 2>&1 || need="$need $p"
 done
 if [ -n "$need" ]; then
@@ -15,6 +16,28 @@ fi
 
 ./stop.sh
 mkdir -p run/tmp
+
+read pgversion pgcluster pgstatus <<< "$(pg_lsclusters -h | awk 'NR == 1 { print $1, $2, $4 }')"
+if [ "$pgstatus" != online ]; then
+    pg_ctlcluster $pgversion $pgcluster start
+    echo "$pgversion $pgcluster" > run/postgresql.cluster
+fi
+runuser -u postgres -- psql -q -v ON_ERROR_STOP=1 <<'SQL'
+DROP DATABASE IF EXISTS zeus WITH (FORCE);
+DROP ROLE IF EXISTS zeus;
+CREATE ROLE zeus LOGIN PASSWORD 'zeus';
+CREATE DATABASE zeus OWNER zeus;
+SQL
+PGPASSWORD=zeus psql -q -v ON_ERROR_STOP=1 -h 127.0.0.1 -U zeus -d zeus \
+    -f src/App_Data/Database.sql -f stubs/SqlServer/SampleRows.sql
+
+dotnet build stubs/SqlServer
+nohup dotnet stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll > run/sqlserver.log 2>&1 &
+echo $! > run/sqlserver.pid
+for i in $(seq 30); do
+    (echo > /dev/tcp/127.0.0.1/1433) 2>/dev/null && break
+    sleep 1
+done
 
 dotnet build src
 
