@@ -95,3 +95,161 @@ BEGIN
     END IF;
     RETURN QUERY SELECT u.token, u.name;
 END $$ LANGUAGE plpgsql;
+
+
+-- A package as the controllers read it (P).
+CREATE VIEW package_rows AS
+SELECT p.code AS "Code", a.code AS "ArticleCode", a.name AS "ArticleName", p.expired AS "Expired",
+       p.quantity AS "Quantity", l.code AS "LocationCode", a.unit_code AS "UnitCode", p.notes AS "Notes"
+  FROM packages p
+  JOIN articles a ON a.id = p.article_id
+  LEFT JOIN locations l ON l.id = p.location_id;
+
+-- The package of that code; none: error.
+CREATE FUNCTION fnZeusPackage(pCode text) RETURNS packages AS $$
+DECLARE
+    p packages;
+BEGIN
+    SELECT * INTO p FROM packages WHERE code = pCode;
+    IF p.id IS NULL THEN
+        RAISE EXCEPTION 'Package % not found', pCode;
+    END IF;
+    RETURN p;
+END $$ LANGUAGE plpgsql;
+
+-- The location of that code; none: error.
+CREATE FUNCTION fnZeusLocation(pCode text) RETURNS int AS $$
+DECLARE
+    lid int;
+BEGIN
+    SELECT id INTO lid FROM locations WHERE code = pCode;
+    IF lid IS NULL THEN
+        RAISE EXCEPTION 'Location % not found', pCode;
+    END IF;
+    RETURN lid;
+END $$ LANGUAGE plpgsql;
+
+
+-- Supplies that still have something to receive.
+CREATE FUNCTION dsZeusOpenSupply(pToken text) RETURNS TABLE ("ID" int, "Code" text, "PartnerName" text) AS $$
+BEGIN
+    PERFORM fnZeusUser(pToken);
+    RETURN QUERY
+    SELECT s.id, s.code, s.partner_name FROM supplies s
+     WHERE EXISTS (SELECT 1 FROM supply_items i WHERE i.supply_id = s.id AND i.received < i.ordered)
+     ORDER BY s.id;
+END $$ LANGUAGE plpgsql;
+
+-- Items of those supplies that still have something to receive; Quantity = ordered less received.
+CREATE FUNCTION dsZeusOpenSupplyItem(pToken text) RETURNS TABLE ("ID" int, "ArticleCode" text, "ArticleName" text,
+    "Expired" date, "Quantity" numeric, "UnitCode" text, "Notes" text) AS $$
+BEGIN
+    PERFORM fnZeusUser(pToken);
+    RETURN QUERY
+    SELECT i.id, a.code, a.name, i.expired, i.ordered - i.received, a.unit_code, i.notes
+      FROM supply_items i JOIN articles a ON a.id = i.article_id
+     WHERE i.received < i.ordered
+     ORDER BY i.supply_id, i.id;
+END $$ LANGUAGE plpgsql;
+
+-- A new package with no location: of a supply item (its article and expiry, and received on it), or of the article
+-- whose EAN it is (received on the supply's first item of that article with something left, when a supply is given).
+CREATE FUNCTION spZeusPackageReceive(pToken text, pSupplyID text, pCode text, pEan text, pQuantity text,
+    pSupplyItemID text) RETURNS SETOF package_rows AS $$
+DECLARE
+    q numeric := pQuantity::numeric;
+    item supply_items;
+    art int;
+BEGIN
+    PERFORM fnZeusUser(pToken);
+    IF q <= 0 THEN
+        RAISE EXCEPTION 'Quantity must be above 0';
+    END IF;
+    IF EXISTS (SELECT 1 FROM packages WHERE code = pCode) THEN
+        RAISE EXCEPTION 'Package % is in use', pCode;
+    END IF;
+    IF pSupplyItemID::int <> 0 THEN
+        SELECT * INTO item FROM supply_items WHERE id = pSupplyItemID::int;
+        IF item.id IS NULL THEN
+            RAISE EXCEPTION 'Supply item % not found', pSupplyItemID;
+        END IF;
+        art := item.article_id;
+    ELSE
+        SELECT id INTO art FROM articles WHERE ean = pEan;
+        IF art IS NULL THEN
+            RAISE EXCEPTION 'EAN % not found', pEan;
+        END IF;
+        IF pSupplyID::int <> 0 THEN
+            IF NOT EXISTS (SELECT 1 FROM supplies WHERE id = pSupplyID::int) THEN
+                RAISE EXCEPTION 'Supply % not found', pSupplyID;
+            END IF;
+            SELECT * INTO item FROM supply_items
+             WHERE supply_id = pSupplyID::int AND article_id = art AND received < ordered
+             ORDER BY id LIMIT 1;
+            IF item.id IS NULL THEN
+                RAISE EXCEPTION 'Supply % has nothing left to receive of EAN %', pSupplyID, pEan;
+            END IF;
+        END IF;
+    END IF;
+    IF item.id IS NOT NULL THEN
+        UPDATE supply_items SET received = received + q WHERE id = item.id;
+    END IF;
+    INSERT INTO packages (code, article_id, expired, quantity)
+    VALUES (pCode, art, CASE WHEN pSupplyItemID::int <> 0 THEN item.expired END, q);
+    RETURN QUERY SELECT * FROM package_rows WHERE "Code" = pCode;
+END $$ LANGUAGE plpgsql;
+
+-- Puts the package at the location.
+CREATE FUNCTION spZeusPackageStore(pToken text, pCode text, pLocation text) RETURNS SETOF package_rows AS $$
+BEGIN
+    PERFORM fnZeusUser(pToken);
+    UPDATE packages SET location_id = fnZeusLocation(pLocation) WHERE id = (fnZeusPackage(pCode)).id;
+    RETURN QUERY SELECT * FROM package_rows WHERE "Code" = pCode;
+END $$ LANGUAGE plpgsql;
+
+CREATE FUNCTION dsZeusPackageInfo(pToken text, pCode text) RETURNS SETOF package_rows AS $$
+BEGIN
+    PERFORM fnZeusUser(pToken);
+    PERFORM fnZeusPackage(pCode);
+    RETURN QUERY SELECT * FROM package_rows WHERE "Code" = pCode;
+END $$ LANGUAGE plpgsql;
+
+-- Packages with no location and a quantity above 0.
+CREATE FUNCTION dsZeusPackageUnstored(pToken text) RETURNS SETOF package_rows AS $$
+BEGIN
+    PERFORM fnZeusUser(pToken);
+    RETURN QUERY SELECT * FROM package_rows WHERE "LocationCode" IS NULL AND "Quantity" > 0 ORDER BY "Code";
+END $$ LANGUAGE plpgsql;
+
+-- A return into the package: type 1 a customer return, 2 another. It goes back on the unstored list.
+CREATE FUNCTION spZeusPackageReturn(pToken text, pType text, pCode text, pQuantity text)
+    RETURNS SETOF package_rows AS $$
+DECLARE
+    q numeric := pQuantity::numeric;
+BEGIN
+    PERFORM fnZeusUser(pToken);
+    IF pType IS DISTINCT FROM '1' AND pType IS DISTINCT FROM '2' THEN
+        RAISE EXCEPTION 'Return type % unknown', pType;
+    END IF;
+    IF q <= 0 THEN
+        RAISE EXCEPTION 'Quantity must be above 0';
+    END IF;
+    UPDATE packages SET quantity = quantity + q, location_id = NULL,
+                        notes = CASE pType WHEN '1' THEN 'Return' ELSE 'Other' END
+     WHERE id = (fnZeusPackage(pCode)).id;
+    RETURN QUERY SELECT * FROM package_rows WHERE "Code" = pCode;
+END $$ LANGUAGE plpgsql;
+
+-- Packages at reserve locations whose article has no stock at any picking location.
+CREATE FUNCTION dsZeusPackageRefill(pToken text) RETURNS SETOF package_rows AS $$
+BEGIN
+    PERFORM fnZeusUser(pToken);
+    RETURN QUERY
+    SELECT r.* FROM packages p
+      JOIN locations l ON l.id = p.location_id AND NOT l.picking
+      JOIN package_rows r ON r."Code" = p.code
+     WHERE p.quantity > 0
+       AND NOT EXISTS (SELECT 1 FROM packages s JOIN locations sl ON sl.id = s.location_id AND sl.picking
+                        WHERE s.article_id = p.article_id AND s.quantity > 0)
+     ORDER BY p.code;
+END $$ LANGUAGE plpgsql;
