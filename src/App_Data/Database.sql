@@ -253,3 +253,169 @@ BEGIN
                         WHERE s.article_id = p.article_id AND s.quantity > 0)
      ORDER BY p.code;
 END $$ LANGUAGE plpgsql;
+
+
+-- Count pType (1 or 2) of the package: pQuantity (0 and above) counted at pLocation. Returns the package with the
+-- counted quantity and location.
+CREATE FUNCTION spZeusInventoryAdd(pToken text, pCode text, pLocation text, pQuantity text, pType text)
+    RETURNS SETOF package_rows AS $$
+DECLARE
+    q numeric := pQuantity::numeric;
+    pid int;
+    lid int;
+BEGIN
+    PERFORM fnZeusUser(pToken);
+    IF pType IS DISTINCT FROM '1' AND pType IS DISTINCT FROM '2' THEN
+        RAISE EXCEPTION 'Count type % unknown', pType;
+    END IF;
+    IF q < 0 THEN
+        RAISE EXCEPTION 'Quantity must be 0 or above';
+    END IF;
+    pid := (fnZeusPackage(pCode)).id;
+    lid := fnZeusLocation(pLocation);
+    IF pType = '1' THEN
+        UPDATE packages SET quantity1 = q, location1_id = lid WHERE id = pid;
+    ELSE
+        UPDATE packages SET quantity2 = q, location2_id = lid WHERE id = pid;
+    END IF;
+    RETURN QUERY
+    SELECT r."Code", r."ArticleCode", r."ArticleName", r."Expired", q, l.code, r."UnitCode", r."Notes"
+      FROM package_rows r, locations l WHERE r."Code" = pCode AND l.id = lid;
+END $$ LANGUAGE plpgsql;
+
+-- As spZeusInventoryAdd for a scanned EAN of the package's article: pQuantity is added to what the count holds.
+CREATE FUNCTION spZeusInventoryEan(pToken text, pCode text, pLocation text, pEan text, pQuantity text, pType text)
+    RETURNS SETOF package_rows AS $$
+DECLARE
+    q numeric := pQuantity::numeric;
+    p packages;
+BEGIN
+    PERFORM fnZeusUser(pToken);
+    IF pType IS DISTINCT FROM '1' AND pType IS DISTINCT FROM '2' THEN
+        RAISE EXCEPTION 'Count type % unknown', pType;
+    END IF;
+    IF q < 0 THEN
+        RAISE EXCEPTION 'Quantity must be 0 or above';
+    END IF;
+    p := fnZeusPackage(pCode);
+    IF NOT EXISTS (SELECT 1 FROM articles WHERE id = p.article_id AND ean = pEan) THEN
+        RAISE EXCEPTION 'EAN % is not the article of package %', pEan, pCode;
+    END IF;
+    RETURN QUERY SELECT * FROM spZeusInventoryAdd(pToken, pCode, pLocation,
+        (coalesce(CASE pType WHEN '1' THEN p.quantity1 ELSE p.quantity2 END, 0) + q)::text, pType);
+END $$ LANGUAGE plpgsql;
+
+-- The package with both counts, NULL where not counted.
+CREATE FUNCTION dsZeusPackageInventoryInfo(pToken text, pCode text) RETURNS TABLE ("Code" text, "ArticleCode" text,
+    "ArticleName" text, "Expired" date, "Quantity1" numeric, "Location1" text, "Quantity2" numeric, "Location2" text,
+    "UnitCode" text, "Notes" text) AS $$
+BEGIN
+    PERFORM fnZeusUser(pToken);
+    PERFORM fnZeusPackage(pCode);
+    RETURN QUERY
+    SELECT p.code, a.code, a.name, p.expired, p.quantity1, l1.code, p.quantity2, l2.code, a.unit_code, p.notes
+      FROM packages p
+      JOIN articles a ON a.id = p.article_id
+      LEFT JOIN locations l1 ON l1.id = p.location1_id
+      LEFT JOIN locations l2 ON l2.id = p.location2_id
+     WHERE p.code = pCode;
+END $$ LANGUAGE plpgsql;
+
+
+-- Picking orders not closed.
+CREATE FUNCTION dsZeusOpenPicking(pToken text) RETURNS TABLE ("ID" int, "Code" text, "PartnerName" text) AS $$
+BEGIN
+    PERFORM fnZeusUser(pToken);
+    RETURN QUERY SELECT o.id, o.code, o.partner_name FROM pickings o WHERE NOT o.closed ORDER BY o.id;
+END $$ LANGUAGE plpgsql;
+
+-- The oldest open picking order, a row an item: the package to pick from with the item's quantity and notes.
+CREATE FUNCTION dsZeusPickingList(pToken text) RETURNS TABLE ("ID" int, "PartnerName" text, "ItemID" int,
+    "Code" text, "ArticleCode" text, "ArticleName" text, "Expired" date, "Quantity" numeric, "LocationCode" text,
+    "UnitCode" text, "Notes" text) AS $$
+BEGIN
+    PERFORM fnZeusUser(pToken);
+    RETURN QUERY
+    SELECT o.id, o.partner_name, i.id, r."Code", r."ArticleCode", r."ArticleName", r."Expired", i.quantity,
+           r."LocationCode", r."UnitCode", i.notes
+      FROM pickings o
+      JOIN picking_items i ON i.picking_id = o.id
+      JOIN packages p ON p.id = i.package_id
+      JOIN package_rows r ON r."Code" = p.code
+     WHERE o.id = (SELECT min(id) FROM pickings WHERE NOT closed)
+     ORDER BY i.id;
+END $$ LANGUAGE plpgsql;
+
+-- Sets the quantity of an item of an open order.
+CREATE FUNCTION spZeusPickingQuantity(pToken text, pItemID text, pQuantity text) RETURNS void AS $$
+DECLARE
+    q numeric := pQuantity::numeric;
+BEGIN
+    PERFORM fnZeusUser(pToken);
+    IF q < 0 THEN
+        RAISE EXCEPTION 'Quantity must be 0 or above';
+    END IF;
+    UPDATE picking_items i SET quantity = q
+      FROM pickings o
+     WHERE i.id = pItemID::int AND o.id = i.picking_id AND NOT o.closed;
+    IF NOT FOUND THEN
+        RAISE EXCEPTION 'Picking item % not found', pItemID;
+    END IF;
+END $$ LANGUAGE plpgsql;
+
+-- Takes each item's quantity off its package and closes the order; more than a package holds: nothing is taken.
+CREATE FUNCTION spZeusPickingClose(pToken text, pID text) RETURNS void AS $$
+DECLARE
+    short record;
+BEGIN
+    PERFORM fnZeusUser(pToken);
+    IF NOT EXISTS (SELECT 1 FROM pickings WHERE id = pID::int AND NOT closed) THEN
+        RAISE EXCEPTION 'Picking % not found', pID;
+    END IF;
+    SELECT p.code, p.quantity, s.quantity AS picked INTO short
+      FROM (SELECT package_id, sum(quantity) AS quantity FROM picking_items WHERE picking_id = pID::int
+             GROUP BY package_id) s
+      JOIN packages p ON p.id = s.package_id
+     WHERE s.quantity > p.quantity
+     LIMIT 1;
+    IF FOUND THEN
+        RAISE EXCEPTION 'Package % holds %, less than %', short.code, short.quantity, short.picked;
+    END IF;
+    UPDATE packages p SET quantity = p.quantity - s.quantity
+      FROM (SELECT package_id, sum(quantity) AS quantity FROM picking_items WHERE picking_id = pID::int
+             GROUP BY package_id) s
+     WHERE p.id = s.package_id;
+    UPDATE pickings SET closed = true WHERE id = pID::int;
+END $$ LANGUAGE plpgsql;
+
+-- Picking without a list: pQuantity 0 means all the package holds. pPickingID 0 takes it off the package at once;
+-- else the package and quantity are added to that open order as an item. Returns the package with the quantity picked.
+CREATE FUNCTION spZeusPickingAdHoc(pToken text, pPickingID text, pCode text, pQuantity text)
+    RETURNS SETOF package_rows AS $$
+DECLARE
+    q numeric := pQuantity::numeric;
+    p packages;
+BEGIN
+    PERFORM fnZeusUser(pToken);
+    IF q < 0 THEN
+        RAISE EXCEPTION 'Quantity must be 0 or above';
+    END IF;
+    p := fnZeusPackage(pCode);
+    IF q = 0 THEN
+        q := p.quantity;
+    END IF;
+    IF q > p.quantity THEN
+        RAISE EXCEPTION 'Package % holds %, less than %', pCode, p.quantity, q;
+    END IF;
+    IF pPickingID::int = 0 THEN
+        UPDATE packages SET quantity = quantity - q WHERE id = p.id;
+    ELSE
+        IF NOT EXISTS (SELECT 1 FROM pickings WHERE id = pPickingID::int AND NOT closed) THEN
+            RAISE EXCEPTION 'Picking % not found', pPickingID;
+        END IF;
+        INSERT INTO picking_items (picking_id, package_id, quantity) VALUES (pPickingID::int, p.id, q);
+    END IF;
+    RETURN QUERY
+    SELECT r."Code", r."ArticleCode", r."ArticleName", r."Expired", q, r."LocationCode", r."UnitCode", r."Notes"
+      FROM package_rows r WHERE r."Code" = pCode;
+END $$ LANGUAGE plpgsql;

@@ -24,3 +24,9 @@ INSERT INTO packages (code, article_id, expired, quantity, location_id) VALUES
     ('P2', 2, NULL, 12, NULL),
     ('P3', 3, '2027-01-15', 30, 3),
     ('P4', 3, '2027-01-15', 60, 2);
+
+INSERT INTO pickings (code, partner_name) VALUES ('K-2026-001', 'Kunde Müller'), ('K-2026-002', 'Kunde Schmidt');
+INSERT INTO picking_items (picking_id, package_id, quantity, notes) VALUES
+    (1, 3, 5, 'Eilig'),
+    (1, 1, 10, NULL),
+    (2, 3, 2, NULL);
