@@ -52,9 +52,15 @@ namespace ZeusLite.Controllers
                         t.Code = dt.Rows[i]["Code"].ToString();
                         t.ArticleCode = dt.Rows[i]["ArticleCode"].ToString();
                         t.ArticleName = dt.Rows[i]["ArticleName"].ToString();
-                        // Unlike the other endpoints this casts directly, so a NULL Expired throws
-                        // and ends the whole request with ErrorCode 1.
-                        t.Expired = ((DateTime)dt.Rows[i]["Expired"]).ToString("d");
+                        // A NULL expiry date becomes an empty string, as in the other endpoints.
+                        if (dt.Rows[i]["Expired"] is DateTime)
+                        {
+                            t.Expired = ((DateTime)dt.Rows[i]["Expired"]).ToString("d");
+                        }
+                        else
+                        {
+                            t.Expired = dt.Rows[i]["Expired"].ToString();
+                        }
                         // Any type other than "1" or "2", including the default "", leaves
                         // Quantity and LocationCode unset for every row.
                         if (type == "1")
