@@ -7,8 +7,6 @@ namespace ZeusLite.Tests
 {
     public class PackageTests
     {
-        static string Field(JsonElement o, string name) => o.GetProperty(name).GetString();
-
         static JsonElement SupplyItem(string id) =>
             Result(Get("REST/v1.1/OpenSupplyItem?page=Receive&lang=en-US&token={token}")).EnumerateArray().Single(i => Field(i, "ID") == id);
 
@@ -27,16 +25,16 @@ namespace ZeusLite.Tests
         [Fact]
         public void ReceiveOnASupplyItemOrByEanOnASupplyLowersWhatIsLeft()
         {
-            decimal left1 = decimal.Parse(Field(SupplyItem("1"), "Quantity"), System.Globalization.CultureInfo.InvariantCulture);
-            decimal left2 = decimal.Parse(Field(SupplyItem("2"), "Quantity"), System.Globalization.CultureInfo.InvariantCulture);
+            decimal left1 = Number(Field(SupplyItem("1"), "Quantity"));
+            decimal left2 = Number(Field(SupplyItem("2"), "Quantity"));
 
             JsonElement p = Result(Get("REST/v1/PackageReceive?page=Receive&lang=en-US&token={token}&supply=&code=" + NewCode() + "&ean=&quantity=5&supplyitem=1"))[0];
             Assert.Equal("A1", Field(p, "ArticleCode"));
             Assert.Equal("6/30/2027", Field(p, "Expired"));
             Result(Get("REST/v1/PackageReceive?page=Receive&lang=en-US&token={token}&supply=1&code=" + NewCode() + "&ean=5990000000028&quantity=3&supplyitem="));
 
-            Assert.Equal((left1 - 5).ToString("N", System.Globalization.CultureInfo.InvariantCulture), Field(SupplyItem("1"), "Quantity"));
-            Assert.Equal((left2 - 3).ToString("N", System.Globalization.CultureInfo.InvariantCulture), Field(SupplyItem("2"), "Quantity"));
+            Assert.Equal(left1 - 5, Number(Field(SupplyItem("1"), "Quantity")));
+            Assert.Equal(left2 - 3, Number(Field(SupplyItem("2"), "Quantity")));
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Net.Http;
 using System.Text.Json;
 using Xunit;
@@ -9,8 +10,8 @@ using Xunit;
 namespace ZeusLite.Tests
 {
     /// <summary>
-    /// Calls the service that start.sh started; ZEUS_URL overrides the address. "{token}" in a URL becomes the sample
-    /// user's token.
+    /// Calls the service that start.sh started; ZEUS_URL overrides the address. "{token}" in a URL becomes a token of
+    /// the sample user.
     /// </summary>
     public static class Service
     {
@@ -18,12 +19,11 @@ namespace ZeusLite.Tests
         {
             BaseAddress = new Uri(Environment.GetEnvironmentVariable("ZEUS_URL") ?? "http://127.0.0.1:8080/")
         };
-        static readonly Lazy<string> token = new Lazy<string>(() =>
-            Result(Get("REST/v1/User?page=Start&lang=de-DE&login=user&password=dXNlcg=="))[0].GetProperty("ID").GetString());
 
         public static JsonElement Get(string url)
         {
-            if (url.Contains("{token}")) url = url.Replace("{token}", token.Value);
+            // each login gives a new token, so log in afresh for each call
+            if (url.Contains("{token}")) url = url.Replace("{token}", Field(Result(Get("REST/v1/User?page=Start&lang=de-DE&login=user&password=dXNlcg=="))[0], "ID"));
             HttpResponseMessage r = client.GetAsync(url).Result;
             Assert.Equal(200, (int)r.StatusCode);
             return JsonDocument.Parse(r.Content.ReadAsStringAsync().Result).RootElement;
@@ -48,5 +48,25 @@ namespace ZeusLite.Tests
         }
 
         public static string NewCode() => "T" + Guid.NewGuid().ToString("N").Substring(0, 8);
+
+        public static string Field(JsonElement o, string name) => o.GetProperty(name).GetString();
+
+        /// <summary>
+        /// A quantity as lang=en-US formats it.
+        /// </summary>
+        public static decimal Number(string s) => decimal.Parse(s, NumberStyles.Number, CultureInfo.InvariantCulture);
+
+        /// <summary>
+        /// A new package of the article with that EAN, with no location; its code.
+        /// </summary>
+        public static string Receive(string ean, string quantity)
+        {
+            string code = NewCode();
+            Result(Get("REST/v1/PackageReceive?page=Receive&lang=en-US&token={token}&supply=0&code=" + code + "&ean=" + ean + "&quantity=" + quantity + "&supplyitem="));
+            return code;
+        }
+
+        public static decimal Quantity(string code) =>
+            Number(Field(Result(Get("REST/v1/PackageInfo?page=Info&lang=en-US&token={token}&code=" + code))[0], "Quantity"));
     }
 }
