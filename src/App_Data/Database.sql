@@ -283,7 +283,8 @@ BEGIN
       FROM package_rows r, locations l WHERE r."Code" = pCode AND l.id = lid;
 END $$ LANGUAGE plpgsql;
 
--- As spZeusInventoryAdd for a scanned EAN of the package's article: pQuantity is added to what the count holds.
+-- As spZeusInventoryAdd for a scanned EAN of the package's article: pQuantity is added to what the count holds
+-- (spZeusInventoryAdd checks the type).
 CREATE FUNCTION spZeusInventoryEan(pToken text, pCode text, pLocation text, pEan text, pQuantity text, pType text)
     RETURNS SETOF package_rows AS $$
 DECLARE
@@ -291,9 +292,6 @@ DECLARE
     p packages;
 BEGIN
     PERFORM fnZeusUser(pToken);
-    IF pType IS DISTINCT FROM '1' AND pType IS DISTINCT FROM '2' THEN
-        RAISE EXCEPTION 'Count type % unknown', pType;
-    END IF;
     IF q < 0 THEN
         RAISE EXCEPTION 'Quantity must be 0 or above';
     END IF;
