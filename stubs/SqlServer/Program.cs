@@ -315,7 +315,7 @@ class TdsSession
         }
 
         /// <summary>
-        /// Column metadata and rows: integers as int or bigint, numeric as decimal(38, the largest scale in the column), date
+        /// Column metadata and rows: integers as int, numeric as decimal(38, the largest scale in the column), date
         /// as date, anything else as nvarchar.
         /// </summary>
         public void Result(NpgsqlDataReader reader, List<object[]> rows)
@@ -329,13 +329,12 @@ class TdsSession
             {
                 Type t = reader.GetFieldType(c);
                 kinds[c] = reader.GetDataTypeName(c) == "date" ? 'd'
-                    : t == typeof(int) || t == typeof(short) ? 'i' : t == typeof(long) ? 'l'
+                    : t == typeof(int) || t == typeof(short) ? 'i'
                     : t == typeof(decimal) ? 'm' : 's';
                 Bytes(0, 0, 0, 0, 0x01, 0x00);
                 switch (kinds[c])
                 {
                     case 'i': Bytes(0x26, 0x04); break;
-                    case 'l': Bytes(0x26, 0x08); break;
                     case 'd': Byte(0x28); break;
                     case 'm':
                         scales[c] = rows.Select(r => r[c] is decimal d ? d.Scale : (byte)0).DefaultIfEmpty((byte)0).Max();
@@ -362,10 +361,6 @@ class TdsSession
                         case 'i':
                             Byte(4);
                             Bytes(BitConverter.GetBytes(Convert.ToInt32(v)));
-                            break;
-                        case 'l':
-                            Byte(8);
-                            Bytes(BitConverter.GetBytes((long)v));
                             break;
                         case 'd':
                             int days = v is DateOnly o ? o.DayNumber : (int)(((DateTime)v).Ticks / TimeSpan.TicksPerDay);
