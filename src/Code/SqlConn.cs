@@ -41,8 +41,9 @@ namespace ZeusLite.Code
         {
             if (this.conn == null)
             {
-                this.conn = new SqlConnection(connectionString + ";Current Language=" + SqlLanguage(lang));
-                this.conn.Open();
+                SqlConnection c = new SqlConnection(connectionString + ";Current Language=" + SqlLanguage(lang));
+                c.Open();
+                this.conn = c;
             }
         }
 
