@@ -42,9 +42,8 @@ namespace ZeusLite.Controllers
                     p.Add(new SqlParameter("@Token", token));
                     p.Add(new SqlParameter("@Code", code));
 
-                    System.Data.DataTable dt = new System.Data.DataTable();
                     // The false flag is passed where the write endpoints pass true.
-                    dt = sc.Execute(s, p.ToArray(), false);
+                    System.Data.DataTable dt = sc.Execute(s, p.ToArray(), false);
 
                     for (int i = 0; i < dt.Rows.Count; i++)
                     {

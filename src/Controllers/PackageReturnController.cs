@@ -44,8 +44,7 @@ namespace ZeusLite.Controllers
                     // number happens in the database, not here.
                     p.Add(new SqlParameter("@Quantity", quantity));
 
-                    System.Data.DataTable dt = new System.Data.DataTable();
-                    dt = sc.Execute(s, p.ToArray(), true);
+                    System.Data.DataTable dt = sc.Execute(s, p.ToArray(), true);
 
                     for (int i = 0; i < dt.Rows.Count; i++)
                     {

@@ -37,9 +37,8 @@ namespace ZeusLite.Controllers
                     ArrayList p = new ArrayList();
                     p.Add(new SqlParameter("@Token", token));
 
-                    System.Data.DataTable dt = new System.Data.DataTable();
                     // Read with false, the same flag as the other listing of packages.
-                    dt = sc.Execute(s, p.ToArray(), false);
+                    System.Data.DataTable dt = sc.Execute(s, p.ToArray(), false);
 
                     for (int i = 0; i < dt.Rows.Count; i++)
                     {

@@ -52,9 +52,8 @@ namespace ZeusLite.Controllers
                     p.Add(new SqlParameter("@Code", code));
                     p.Add(new SqlParameter("@Quantity", quantity));
 
-                    System.Data.DataTable dt = new System.Data.DataTable();
                     // Passes true, as the other booking endpoints do.
-                    dt = sc.Execute(s, p.ToArray(), true);
+                    System.Data.DataTable dt = sc.Execute(s, p.ToArray(), true);
 
                     for (int i = 0; i < dt.Rows.Count; i++)
                     {

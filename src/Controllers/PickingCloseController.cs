@@ -38,10 +38,9 @@ namespace ZeusLite.Controllers
                     p.Add(new SqlParameter("@Token", token));
                     p.Add(new SqlParameter("@ID", id));
 
-                    System.Data.DataTable dt = new System.Data.DataTable();
                     // Any rows returned are ignored; only an exception marks failure, reported as
                     // ErrorCode 1 with HTTP 200.
-                    dt = sc.Execute(s, p.ToArray(), true);
+                    sc.Execute(s, p.ToArray(), true);
 
                     sc.Close();
                 }

@@ -37,8 +37,7 @@ namespace ZeusLite.Controllers
                     ArrayList p = new ArrayList();
                     p.Add(new SqlParameter("@Token", token));
 
-                    System.Data.DataTable dt = new System.Data.DataTable();
-                    dt = sc.Execute(s, p.ToArray(), true);
+                    System.Data.DataTable dt = sc.Execute(s, p.ToArray(), true);
 
                     // Added to the result even when no rows come back, so an empty list yields one
                     // order with empty ID and no items rather than an empty result.

@@ -41,9 +41,8 @@ namespace ZeusLite.Controllers
                     // cannot convert fails there and comes back as ErrorCode 1.
                     p.Add(new SqlParameter("@Quantity", quantity));
 
-                    System.Data.DataTable dt = new System.Data.DataTable();
                     // The returned table is not read; success is only the absence of an exception.
-                    dt = sc.Execute(s, p.ToArray(), true);
+                    sc.Execute(s, p.ToArray(), true);
 
                     sc.Close();
                 }
